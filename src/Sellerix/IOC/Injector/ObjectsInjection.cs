@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using Sellerix.IOC;
 using UnityEngine;
 
 namespace Sellerix.IOC.Injector
